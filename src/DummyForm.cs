@@ -74,7 +74,8 @@ namespace CommandLineRecognizer
             catch (System.Exception e)
             {
                 System.Console.Write("ERROR: " + e.Message);
-                System.Windows.Forms.Application.Exit();
+                // Application.Exit is ignored before Application.Run starts the message loop.
+                System.Environment.Exit(0);
             }
         }
 
