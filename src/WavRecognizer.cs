@@ -32,14 +32,11 @@ namespace Grace
         public void RecognizeFile(string wavFilename)
         {
             string grammar = File.ReadAllText(grammarFilename);
-            // pocketsphinx listens for one public rule, so the first numRules public rules become
-            // private alternatives of a single new public rule.
+            // pocketsphinx listens for one public rule, so every public rule becomes private and the
+            // first numRules become alternatives of a single new public rule.
             string[] active = Regex.Matches(grammar, @"public\s+(<[^>]+>)").Cast<Match>()
                 .Take(numRules).Select(m => m.Groups[1].Value).ToArray();
-            foreach (string rule in active)
-            {
-                grammar = Regex.Replace(grammar, @"public\s+" + Regex.Escape(rule), rule);
-            }
+            grammar = Regex.Replace(grammar, @"public\s+(<[^>]+>)", "$1");
             grammar += "\npublic <graceActiveRules> = " + string.Join(" | ", active) + ";\n";
             string tempGrammar = Path.GetTempFileName();
             string output, log;
@@ -71,7 +68,8 @@ namespace Grace
                 throw new Exception(error.Success ? error.Groups[1].Value.Trim() : "pocketsphinx exited with code " + exitCode);
             }
             SynchronizationContext context = SynchronizationContext.Current;
-            foreach (string hypothesis in output.Split('\n').Select(line => line.Trim()).Where(line => line.Length > 0))
+            // One Recognition a file: the first utterance, as the form prints one and exits.
+            foreach (string hypothesis in output.Split('\n').Select(line => line.Trim()).Where(line => line.Length > 0).Take(1))
             {
                 context.Post(state => Recognition?.Invoke(this, new RecognitionEventArgs { RecognizedString = hypothesis }), null);
             }
