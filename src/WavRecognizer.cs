@@ -34,9 +34,10 @@ namespace Grace
             string grammar = File.ReadAllText(grammarFilename);
             // pocketsphinx listens for one public rule, so every public rule becomes private and the
             // first numRules become alternatives of a single new public rule.
-            string[] active = Regex.Matches(grammar, @"public\s+(<[^>]+>)").Cast<Match>()
+            Regex publicRule = new Regex(@"public\s+(<[^>]+>)");
+            string[] active = publicRule.Matches(grammar).Cast<Match>()
                 .Take(numRules).Select(m => m.Groups[1].Value).ToArray();
-            grammar = Regex.Replace(grammar, @"public\s+(<[^>]+>)", "$1");
+            grammar = publicRule.Replace(grammar, "$1");
             grammar += "\npublic <graceActiveRules> = " + string.Join(" | ", active) + ";\n";
             string tempGrammar = Path.GetTempFileName();
             string output, log;
